@@ -243,12 +243,13 @@ namespace WELLATRO.DataAccess
                 KeyValuePair<String, object[]> keyval1 = new KeyValuePair<string, object[]>(sql1, new object[] { dbId });
                 KeyValuePair<String, object[]> keyval2 = new KeyValuePair<string, object[]>(sql2, new object[] { dbId });
                 KeyValuePair<String, object[]> keyval3 = new KeyValuePair<string, object[]>(sql3, new object[] { dbId });
+                KeyValuePair<String, object[]> keyval4 = new KeyValuePair<string, object[]>(sql4, new object[] { dbId });
                 KeyValuePair<String, object[]> keyval5 = new KeyValuePair<string, object[]>(sql5, new object[] { dbId });
                 unTransaction.Add(keyval);
                 unTransaction1.Add(keyval1);
                 unTransaction2.Add(keyval2);
                 unTransaction3.Add(keyval3);
-                unTransaction4.Add(keyval3);
+                unTransaction4.Add(keyval4);
                 unTransaction5.Add(keyval5);
             }
             sqliteHelper.BatchExecuteNoQuery(unTransaction);

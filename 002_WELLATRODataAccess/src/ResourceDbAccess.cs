@@ -21,10 +21,10 @@ namespace WELLATRO.DataAccess
         /// <param name="cfgs"></param>
         public void SetResourceConfig(Dictionary<string, string> cfgs)
         {
-            // The connection is opened before the empty check, and the early return skips Dispose.
-            SqliteHelper conn = new SqliteHelper(_resourceDb, _Password);
+            // The empty check comes before the connection is opened, so nothing is left open.
             if (cfgs.Count == 0)
                 return;
+            SqliteHelper conn = new SqliteHelper(_resourceDb, _Password);
             // Keys that are not already present in Configuration match no row, so they are not
             // added.
             string sql = "Update Configuration Set Value=? Where Key=?";

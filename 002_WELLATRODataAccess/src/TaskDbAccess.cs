@@ -229,10 +229,10 @@ namespace WELLATRO.DataAccess
         /// <param name="cfgs"></param>
         public void SetTaskConfig(Dictionary<string, string> cfgs)
         {
-            // The connection is opened before the empty check, and the early return skips Dispose.
-            SqliteHelper conn = new SqliteHelper(_TaskDb, _Password);
+            // The empty check comes before the connection is opened, so nothing is left open.
             if (cfgs.Count == 0)
                 return;
+            SqliteHelper conn = new SqliteHelper(_TaskDb, _Password);
             string sql = "Update Configuration Set Value=? Where Key=?";
             foreach (KeyValuePair<string, string> kvp in cfgs)
                 conn.ExecuteNonQuery(sql, kvp.Value, kvp.Key);
