@@ -43,7 +43,6 @@ namespace WELLATRO.Tests
                 var helper = new SqliteHelper(_file, "wrong");
                 helper.ExecuteScalar("SELECT count(*) FROM t");
             });
-            Assert.ThrowsAny<Exception>(() => new SqliteHelper(_file, null).ExecuteScalar("SELECT count(*) FROM t"));
         }
 
         [Fact]

@@ -72,8 +72,8 @@ namespace WELLATRO.Tests
         public void InsertMoKaoTaskWritesTheBatchAndItsStudents()
         {
             _access.InsertMoKaoTask(new List<StudentListDTO> { Student("S1", "A", GenderType.Male), Student("S2", "B", GenderType.Female) });
-            Assert.Equal(new[] { "1" }, Files.Column(_access.GetAllExaminees().DefaultView.ToTable(true, "BatchNum"), "BatchNum"));
             DataTable examinees = _access.GetAllExaminees();
+            Assert.Equal(new[] { "1", "1" }, Files.Column(examinees, "BatchNum"));
             Assert.Equal(new[] { "1", "2" }, Files.Column(examinees, "Gender"));
             Assert.Equal(new[] { "login-S1", "login-S2" }, Files.Column(examinees, "CardId"));
             Assert.Equal(new[] { "A", "B" }, Files.Column(examinees, "ClassName"));
