@@ -26,6 +26,12 @@ namespace WELLATRO.Tests
             return dt;
         }
 
+        /// <summary>Each row of the query as its values joined by spaces.</summary>
+        private string[] Lines(string sql)
+        {
+            return Query(sql).Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)).ToArray();
+        }
+
         [Fact]
         public void InsertPaperGroupWritesTheGroupPapersAndResources()
         {
@@ -39,11 +45,11 @@ namespace WELLATRO.Tests
 
             DataRow group = Query("SELECT * FROM PaperGroup").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { 12L, "G12", "Group", "gp", "rp", 1L }, new[] { "ID", "Code", "Name", "Password", "ResourcePassword", "Status" }.Select(c => group[c]));
-            Assert.Equal(new[] { "12 P1 Paper one v1", "12 P2 Paper two v2" }, Query("SELECT GroupID, Code, Name, Value FROM PaperList").Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+            Assert.Equal(new[] { "12 P1 Paper one v1", "12 P2 Paper two v2" }, Lines("SELECT GroupID, Code, Name, Value FROM PaperList"));
             DataTable resources = Query("SELECT ID, Data FROM Resource ORDER BY ID");
             Assert.Equal(new object[] { "1205", "1206" }, resources.Rows.Cast<DataRow>().Select(r => r["ID"]));
             Assert.Equal(new byte[] { 0, 1, 255 }, (byte[])resources.Rows[0]["Data"]);
-            Assert.Equal(new[] { "1205 q1.mp3 A 30 r1", "1206 q2.mp3 B 45 r2" }, Query("SELECT * FROM ResIndex ORDER BY ResourceId").Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+            Assert.Equal(new[] { "1205 q1.mp3 A 30 r1", "1206 q2.mp3 B 45 r2" }, Lines("SELECT * FROM ResIndex ORDER BY ResourceId"));
         }
 
         [Fact]
@@ -51,7 +57,7 @@ namespace WELLATRO.Tests
         {
             Files.Run(_file, Files.Password, "INSERT INTO Configuration (Key, Value) VALUES ('Version', '1'), ('Other', 'o')");
             _access.SetResourceConfig(new Dictionary<string, string> { { "Version", "2" }, { "Missing", "x" } });
-            Assert.Equal(new[] { "Version 2", "Other o" }, Query("SELECT Key, Value FROM Configuration").Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+            Assert.Equal(new[] { "Version 2", "Other o" }, Lines("SELECT Key, Value FROM Configuration"));
         }
     }
 }
