@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Data.SQLite;
+using System.Threading;
 using WELLATRO.DataAccess;
 using Xunit;
 
@@ -61,6 +63,39 @@ namespace WELLATRO.Tests
                 new KeyValuePair<string, object[]>("INSERT INTO missing VALUES (1)", null),
             }));
             Assert.Equal(2, Count());
+            helper.Dispose();
+        }
+
+        /// <summary>A SQL function that marks the batch as running and then takes a little time.</summary>
+        [SQLiteFunction(Name = "pause", Arguments = 0, FuncType = FunctionType.Scalar)]
+        public class Pause : SQLiteFunction
+        {
+            public static readonly ManualResetEventSlim Running = new ManualResetEventSlim();
+
+            public override object Invoke(object[] args)
+            {
+                Running.Set();
+                Thread.Sleep(50);
+                return 0;
+            }
+        }
+
+        [Fact]
+        public void ACallFromAnotherThreadWaitsForARunningBatch()
+        {
+            SQLiteFunction.RegisterFunction(typeof(Pause));
+            var helper = new SqliteHelper(_file, Pwd);
+            var other = new Thread(() =>
+            {
+                Pause.Running.Wait();
+                helper.ExecuteNonQuery("INSERT INTO t (id, name) VALUES (?, ?)", 9, "other");
+            });
+            other.Start();
+            var batch = Enumerable.Repeat(new KeyValuePair<string, object[]>("SELECT pause()", null), 10).ToList();
+            batch.Add(new KeyValuePair<string, object[]>("INSERT INTO missing VALUES (1)", null));
+            Assert.ThrowsAny<Exception>(() => helper.BatchExecuteNoQuery(batch));
+            other.Join();
+            Assert.Equal(1, Count());
             helper.Dispose();
         }
 

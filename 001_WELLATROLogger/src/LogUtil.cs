@@ -145,7 +145,8 @@ namespace WELLATRO.Logger
         /// <summary>This function will write end log head and close file.</summary>
         public void Close()
         {
-            // An explicit call plus the finalizer writes the end banner twice.
+            // An explicit call stops the finalizer from writing the end banner a second time.
+            GC.SuppressFinalize(this);
             _log.Info("=============================================================");
             _log.Info("EndTime:   " + DateTime.Now.ToString("yyyy/MM/dd,HH:mm:ss,fff"));
             _log.Info("============================================================*");

@@ -28,9 +28,15 @@ namespace WELLATRO.DataAccess
             // Keys that are not already present in Configuration match no row, so they are not
             // added.
             string sql = "Update Configuration Set Value=? Where Key=?";
-            foreach (KeyValuePair<string, string> kvp in cfgs)
-                conn.ExecuteNonQuery(sql, kvp.Value, kvp.Key);
-            conn.Dispose();
+            try
+            {
+                foreach (KeyValuePair<string, string> kvp in cfgs)
+                    conn.ExecuteNonQuery(sql, kvp.Value, kvp.Key);
+            }
+            finally
+            {
+                conn.Dispose();
+            }
         }
         /// <summary>
         /// 插入试卷组
@@ -43,7 +49,8 @@ namespace WELLATRO.DataAccess
             SqliteHelper conn = new SqliteHelper(_resourceDb, _Password);
             string sql1 = @"insert into PaperGroup (ID, Code, Name, Password,ValidTime,DeadTime,ActiveValidTime,ActiveDeadTime,  ResourcePassword, Status) 
                             Values(?,?,?,?,?,?,?,?,?,?)";
-            conn.ExecuteNonQuery(sql1, papergroup.ID, papergroup.Code
+            TransactionSQL transGroup = new TransactionSQL(sql1, TransactionAction.ExecuteNonQuery);
+            transGroup.AppendParams(papergroup.ID, papergroup.Code
                                 , papergroup.Name, papergroup.Password
                                 , DateTime.Now, DateTime.Now,
                                  DateTime.Now, DateTime.Now,
@@ -61,8 +68,8 @@ namespace WELLATRO.DataAccess
             string sql3 = @"Insert into ResIndex (ResourceId, ResourceName, Answer, Duration, Password) 
                             Values (?,?,?,?,?)";
 
-            // One statement per table, each collecting a parameter row per item, so all papers and
-            // resources go in through a single ExecuteTransaction call.
+            // One statement per table, each collecting a parameter row per item, so the group, its
+            // papers and resources go in through a single ExecuteTransaction call.
             TransactionSQL transResource = new TransactionSQL(sql, TransactionAction.ExecuteNonQuery);
             TransactionSQL transPaper = new TransactionSQL(sql2, TransactionAction.ExecuteNonQuery);
             TransactionSQL transResIndex = new TransactionSQL(sql3, TransactionAction.ExecuteNonQuery);
@@ -77,10 +84,15 @@ namespace WELLATRO.DataAccess
                     transResIndex.AppendParams(id.ToString() + item.ResourceId, item.ResourceName, item.ResourceAnswer, item.ReourceDuration, item.ResourcePassword);
                 }
             }
-            // The group row is inserted before this transaction and outside it, so if the
-            // transaction fails the group row stays without papers.
-            conn.ExecuteTransaction(transPaper, transResource, transResIndex);
-            conn.Dispose();
+            // The group row is inserted in the same transaction, so if it fails no row stays.
+            try
+            {
+                conn.ExecuteTransaction(transGroup, transPaper, transResource, transResIndex);
+            }
+            finally
+            {
+                conn.Dispose();
+            }
         }
 
     }

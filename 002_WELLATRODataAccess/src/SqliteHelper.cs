@@ -89,36 +89,43 @@ namespace WELLATRO.DataAccess
 
         public void BatchExecuteNoQuery(List<KeyValuePair<string, object[]>> cmdTexts)
         {
-            SQLiteTransaction sqt = null;
-            try
+            // The lock covers the whole batch, as in ExecuteTransaction, so no other locked call on
+            // this helper runs statements inside its transaction.
+            lock (dblocker)
             {
-                if (_connection.State != ConnectionState.Open)
-                    _connection.Open();
-                sqt = _connection.BeginTransaction();
-                var cmd = new SQLiteCommand();
-                foreach (var item in cmdTexts)
+                SQLiteTransaction sqt = null;
+                try
                 {
-                    // An empty or null parameter array runs the statement with no parameters.
-                    if (item.Value == null || item.Value.Length == 0)
-                        PrepareCommand(cmd, item.Key);
-                    else
-                        PrepareCommand(cmd, item.Key, item.Value);
-                    cmd.ExecuteNonQuery();
+                    if (_connection.State != ConnectionState.Open)
+                        _connection.Open();
+                    sqt = _connection.BeginTransaction();
+                    using (var cmd = new SQLiteCommand())
+                    {
+                        foreach (var item in cmdTexts)
+                        {
+                            // An empty or null parameter array runs the statement with no parameters.
+                            if (item.Value == null || item.Value.Length == 0)
+                                PrepareCommand(cmd, item.Key);
+                            else
+                                PrepareCommand(cmd, item.Key, item.Value);
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                    // Commit happens only after every statement succeeds; any exception rolls back the
+                    // whole batch and is rethrown.
+                    sqt.Commit();
                 }
-                // Commit happens only after every statement succeeds; any exception rolls back the
-                // whole batch and is rethrown.
-                sqt.Commit();
-            }
-            catch
-            {
-                if (sqt != null)
-                    sqt.Rollback();
-                throw;
-            }
-            finally
-            {
-                if (sqt != null)
-                    sqt.Dispose();
+                catch
+                {
+                    if (sqt != null)
+                        sqt.Rollback();
+                    throw;
+                }
+                finally
+                {
+                    if (sqt != null)
+                        sqt.Dispose();
+                }
             }
         }
 
@@ -328,14 +335,13 @@ namespace WELLATRO.DataAccess
 
         public void Dispose()
         {
-            // ClearPool runs before the null check, so Dispose expects _connection to still be
-            // set.
-            SQLiteConnection.ClearPool(_connection);
             if (_connection != null)
             {
+                SQLiteConnection.ClearPool(_connection);
                 _connection.Dispose();
             }
-            // Setting the field to null makes any later call on this helper fail.
+            // Setting the field to null makes any later call on this helper, other than Dispose,
+            // fail.
             _connection = null;
             SQLiteConnection.ClearAllPools();
             GC.Collect();

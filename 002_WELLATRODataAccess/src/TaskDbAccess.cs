@@ -35,14 +35,20 @@ namespace WELLATRO.DataAccess
         {
             SqliteHelper conn = new SqliteHelper(_TaskDb, _Password);
             string sql;
-            foreach (ExamineesInfo examinee in examineesInfo)
+            try
             {
-                // Every inserted examinee starts at SpeechLevel 0. The inserts run one by one
-                // outside a transaction, so a failure leaves the earlier rows in place.
-                sql = "Insert into Examinees (ExamineeId,ExamineeName,PaperCode,Gender,ExamState,SpeechLevel) values (?,?,?,?,?,0)";
-                conn.ExecuteNonQuery(sql, examinee.Examinee.ExamineeId, examinee.Examinee.ExamineeName, examinee.Examinee.PaperCode, examinee.Examinee.Gender, examinee.Examinee.ExamState);
+                foreach (ExamineesInfo examinee in examineesInfo)
+                {
+                    // Every inserted examinee starts at SpeechLevel 0. The inserts run one by one
+                    // outside a transaction, so a failure leaves the earlier rows in place.
+                    sql = "Insert into Examinees (ExamineeId,ExamineeName,PaperCode,Gender,ExamState,SpeechLevel) values (?,?,?,?,?,0)";
+                    conn.ExecuteNonQuery(sql, examinee.Examinee.ExamineeId, examinee.Examinee.ExamineeName, examinee.Examinee.PaperCode, examinee.Examinee.Gender, examinee.Examinee.ExamState);
+                }
             }
-            conn.Dispose();
+            finally
+            {
+                conn.Dispose();
+            }
         }
         /// <summary>
         /// 更新考生录音上传状态
@@ -234,9 +240,15 @@ namespace WELLATRO.DataAccess
                 return;
             SqliteHelper conn = new SqliteHelper(_TaskDb, _Password);
             string sql = "Update Configuration Set Value=? Where Key=?";
-            foreach (KeyValuePair<string, string> kvp in cfgs)
-                conn.ExecuteNonQuery(sql, kvp.Value, kvp.Key);
-            conn.Dispose();
+            try
+            {
+                foreach (KeyValuePair<string, string> kvp in cfgs)
+                    conn.ExecuteNonQuery(sql, kvp.Value, kvp.Key);
+            }
+            finally
+            {
+                conn.Dispose();
+            }
         }
         public int getExamSuccCount()
         {
