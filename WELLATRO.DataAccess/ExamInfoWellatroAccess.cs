@@ -44,35 +44,35 @@ namespace WELLATRO.DataAccess
         public DataRowCollection GetExamineesByTaskId(string taskId)
         {
 
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // Only examinees with stustate = 1 are returned. Task name, state and times are joined
             // in from TaskInfo on every row.
-            string Task = string.Format("SELECT em.*,ti.TaskName as TaskName,ti.taskstate as taskstate,ti.starttime as starttime,ti.endtime as endtime " +
+            string comText = string.Format("SELECT em.*,ti.TaskName as TaskName,ti.taskstate as taskstate,ti.starttime as starttime,ti.endtime as endtime " +
                 "FROM Examinee em join TaskInfo ti on ti.TaskId = em.TaskId where em.stustate = 1 and em.TaskId='{0}'"
                                           , SqlEscape(taskId));
              
             // The DataSet is held in memory, so the returned rows stay readable after the helper
             // is disposed.
-            DataSet dsS = SqliteHelper.ExecuteDataset(Task, null);
+            DataSet dsS = sqliteHelper.ExecuteDataset(comText, null);
             DataTable dt2 = dsS.Tables[0];
             var rows = dt2.Rows;
             
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return rows;
         }
 
         public DataTable GetAllTaskList(){
             DataTable dt;
              
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // The count subquery has no join condition, so each task row carries the total task
             // count as ItemCount.
             string CommandText = String.Format(@"select * from TaskInfo left join (select count(*) as ItemCount from TaskInfo)");
             
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
              
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -80,13 +80,13 @@ namespace WELLATRO.DataAccess
         {
             DataTable dt;
 
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             string CommandText = String.Format(@"SELECT ClassName FROM ClassInfo where taskId='{0}'", SqlEscape(taskId));
 
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
 
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -94,13 +94,13 @@ namespace WELLATRO.DataAccess
         {
             DataTable dt;
 
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             string CommandText = String.Format(@"SELECT UserName FROM MonitorTeacherInfo where taskId='{0}'", SqlEscape(taskId));
 
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
 
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -110,14 +110,14 @@ namespace WELLATRO.DataAccess
         {
             DataTable dt;
 
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // Papers are matched by Reserved5, which holds the task id.
             string CommandText = String.Format(@"SELECT * FROM PaperInfo where reserved5='{0}'", SqlEscape(taskId));
 
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
 
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -269,15 +269,15 @@ namespace WELLATRO.DataAccess
         {
             DataTable dt;
              
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // Papers come through PaperRecord, which links a task to paper ids. A paper with no
             // PaperInfo row is dropped by the inner join.
             string CommandText = String.Format(@"SELECT pi.PaperId as PaperCode,pi.PaperName as PaperName,pi.Productid as productId from PaperInfo pi join paperrecord pr on pr.PaperId = pi.PaperId where pr.TaskId='{0}'",SqlEscape(taskId) );
             
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
              
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -289,12 +289,12 @@ namespace WELLATRO.DataAccess
         {
             DataRow dr;
              
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             string CommandText = String.Format(@"SELECT * from taskinfo where TaskId='{0}'", SqlEscape(taskId)); 
            
             // Returns whatever ExecuteDataRow returns for the first matching row.
-            dr = _SqliteHelper.ExecuteDataRow(CommandText, null);
-            _SqliteHelper.Dispose();
+            dr = sqliteHelper.ExecuteDataRow(CommandText, null);
+            sqliteHelper.Dispose();
             return dr;
         }
 
@@ -303,15 +303,15 @@ namespace WELLATRO.DataAccess
         {
             DataTable dt;
 
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // Groups by studentid so each student appears once. The non-grouped columns come from
             // one row of each group as SQLite picks it.
             string CommandText = String.Format(@"select * from ExamineeRecord where taskid='{0}' group by studentid", SqlEscape(taskId));
 
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
 
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -319,13 +319,13 @@ namespace WELLATRO.DataAccess
         {
             DataTable dt;
 
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             string CommandText = String.Format(@"select * from ExamineeRecord where taskid='{0}' and studentid='{1}'", SqlEscape(taskId), SqlEscape(stuId));
 
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
 
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -333,13 +333,13 @@ namespace WELLATRO.DataAccess
         public string GetPaperNameWithExamineeId(String examineeId, String taskId)
         {
             String paperName = String.Empty;
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // The join also matches reserved5 to the task, so a paper id reused by another task is
             // not picked up.
             string comText = String.Format(@"SELECT ei.studentid,ei.paperid,pi.papername as papername from Examinee ei join PaperInfo pi on pi.paperid = ei.paperid and pi.reserved5=ei.taskid where ei.studentid='{0}' and ei.taskid='{1}'", SqlEscape(examineeId), SqlEscape(taskId));
-            DataSet dsSchedule = SqliteHelper.ExecuteDataset(comText, null);
+            DataSet dsSchedule = sqliteHelper.ExecuteDataset(comText, null);
             DataTable dtBySchedule = dsSchedule.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             // With no match, or several matches, the result is the first row's name or an empty
             // string; null is never returned.
             if (dtBySchedule.Rows.Count > 0)
@@ -357,13 +357,13 @@ namespace WELLATRO.DataAccess
         public int GetSuccStudentCount(string taskId)
         {
             int studentCount = 0;
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // count(*) always yields one row. Only examinees with stustate = 1 count as
             // successful.
             string comText = String.Format(@"SELECT count(*) as count from examinee where stustate=1 and taskid='{0}'", SqlEscape(taskId));
-            DataSet dsSchedule = SqliteHelper.ExecuteDataset(comText, null);
+            DataSet dsSchedule = sqliteHelper.ExecuteDataset(comText, null);
             DataTable dtBySchedule = dsSchedule.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             if (dtBySchedule.Rows.Count > 0)
             {
                 studentCount = int.Parse(dtBySchedule.Rows[0]["count"].ToString());
@@ -377,7 +377,7 @@ namespace WELLATRO.DataAccess
         /// </summary>
         public DataTable GetTaskList(string userId, string startTime, string endTime, string taskStatus, string classId, int pageIndex, int pageSize, string queryText)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
 
             // Empty filter values drop their clause: "" for classId or queryText and "0" for
             // taskStatus mean "any". Only an empty string counts as empty here.
@@ -428,20 +428,20 @@ namespace WELLATRO.DataAccess
                                              	createtime DESC
                                              LIMIT 0,
                                               {3}", comText, comText2, (pageIndex - 1) * pageSize, pageSize);
-            DataSet ds = SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             DataTable dt = ds.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
         public void EndCurrentTask(string taskId)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String sqlStr = @"Update Configuration Set Value='' Where Key='{0}'";
             String sqlStr1 = @"Update TaskList set status=7 where TaskId='{0}'";
-            SqliteHelper.ExecuteNonQuery(string.Format(sqlStr, SqlEscape(taskId)));
-            SqliteHelper.ExecuteNonQuery(string.Format(sqlStr1, SqlEscape(taskId)));
-            SqliteHelper.Dispose();
+            sqliteHelper.ExecuteNonQuery(string.Format(sqlStr, SqlEscape(taskId)));
+            sqliteHelper.ExecuteNonQuery(string.Format(sqlStr1, SqlEscape(taskId)));
+            sqliteHelper.Dispose();
         }
 
         /// <summary>
@@ -450,17 +450,17 @@ namespace WELLATRO.DataAccess
         /// <param name="taskRecord">任务记录模型</param>
         public void InsertTaskRecord(TaskInfo taskRecord)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
 
             String sqlCommand = @"Insert Into TaskList (ManagerCenterId, TaskId, TaskName, TaskDate, TaskPath, 
             ExamMachineCount, ExamineeCount, Type, PaperStatus) Values (?,?,?,?,?,?,?,?,?)";
 
             // TaskDate is set to the current local time and TaskPath starts empty. PaperStatus is
             // stored as 1 or 0.
-            SqliteHelper.ExecuteNonQuery(sqlCommand, taskRecord.ManagerCenterId, taskRecord.TaskId, taskRecord.TaskName, DateTime.Now.ToString(),
+            sqliteHelper.ExecuteNonQuery(sqlCommand, taskRecord.ManagerCenterId, taskRecord.TaskId, taskRecord.TaskName, DateTime.Now.ToString(),
                                            string.Empty, Convert.ToInt32(taskRecord.ExamMachineCount), Convert.ToInt32(taskRecord.ExamineeCount),
                                            taskRecord.Type, taskRecord.PaperStatus ? 1 : 0);
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
         }
 
         /// <summary>
@@ -470,16 +470,16 @@ namespace WELLATRO.DataAccess
         /// <returns>返回任务记录实体列表</returns>
         public DataTable GetTaskRecordById(string taskId)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String sqlCommand = "select * from TaskList";
             // A null or empty taskId returns every TaskList row.
             if (!string.IsNullOrEmpty(taskId))
             {
                 sqlCommand += string.Format(" where TaskId='{0}'", SqlEscape(taskId));
             }
-            DataSet dsStudentTask = SqliteHelper.ExecuteDataset(sqlCommand, null);
+            DataSet dsStudentTask = sqliteHelper.ExecuteDataset(sqlCommand, null);
             DataTable dtTask = dsStudentTask.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dtTask;
         }
 
@@ -489,24 +489,24 @@ namespace WELLATRO.DataAccess
         /// <param name="taskRecord">任务记录实体</param>
         public void UpdateTaskRecord(TaskInfo taskRecord)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String strUpdateText = @"Update TaskList Set ManagerCenterId=?, TaskName=?, TaskDate=?, TaskPath=?, 
             ExamMachineCount=?, ExamineeCount=?, Type=?, PaperStatus=? where TaskId=?";
             // Each update resets TaskDate to now and TaskPath to empty, overwriting the stored
             // values.
-            SqliteHelper.ExecuteNonQuery(strUpdateText, taskRecord.ManagerCenterId, taskRecord.TaskName, DateTime.Now.ToString(),
+            sqliteHelper.ExecuteNonQuery(strUpdateText, taskRecord.ManagerCenterId, taskRecord.TaskName, DateTime.Now.ToString(),
                                            string.Empty, Convert.ToInt32(taskRecord.ExamMachineCount), Convert.ToInt32(taskRecord.ExamineeCount),
                                            taskRecord.Type, taskRecord.PaperStatus ? 1 : 0, taskRecord.TaskId);
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
         }
 
 
         public void UpdateOffTaskState(string taskId, int taskState) {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String strUpdateText = @"Update TaskInfo set TaskState='{0}' where TaskId='{1}'";
             // taskState is an int, so it is formatted straight into the SQL and needs no escaping.
-            SqliteHelper.ExecuteNonQuery(string.Format(strUpdateText,taskState, SqlEscape(taskId)));
-            SqliteHelper.Dispose();	
+            sqliteHelper.ExecuteNonQuery(string.Format(strUpdateText,taskState, SqlEscape(taskId)));
+            sqliteHelper.Dispose();	
         }
 
         /// <summary>
@@ -633,12 +633,12 @@ namespace WELLATRO.DataAccess
         public DataTable GetHisTaskIdListByState()
         {
             DataTable dt;
-            SqliteHelper _SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // TaskState is compared as the text '300'.
             string CommandText = String.Format("select TaskId from TaskInfo where  TaskState='300'");
-            DataSet ds = _SqliteHelper.ExecuteDataset(CommandText, null);
+            DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
-            _SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -648,15 +648,15 @@ namespace WELLATRO.DataAccess
         /// <param name="taskId">任务id</param>
         public void DeleteTaskById(string taskId)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String sqlRealCommand = @"delete from TaskInfo where TaskId='{0}'";
             String sqlClassCommand = @"delete from ClassInfo where TaskId='{0}'";
             String sqlPaperCommand = @"delete from PaperRecord where TaskId='{0}'";
             // Removes the task, its classes and its paper links. Proctor rows are left in place.
-            SqliteHelper.ExecuteNonQuery(string.Format(sqlRealCommand, SqlEscape(taskId)));
-            SqliteHelper.ExecuteNonQuery(string.Format(sqlClassCommand, SqlEscape(taskId)));
-            SqliteHelper.ExecuteNonQuery(string.Format(sqlPaperCommand, SqlEscape(taskId)));
-            SqliteHelper.Dispose();
+            sqliteHelper.ExecuteNonQuery(string.Format(sqlRealCommand, SqlEscape(taskId)));
+            sqliteHelper.ExecuteNonQuery(string.Format(sqlClassCommand, SqlEscape(taskId)));
+            sqliteHelper.ExecuteNonQuery(string.Format(sqlPaperCommand, SqlEscape(taskId)));
+            sqliteHelper.Dispose();
         }
 
 
@@ -721,11 +721,11 @@ namespace WELLATRO.DataAccess
         /// <param name="taskId">任务id</param>
         public DataTable GetTaskPaperByTaskId(string taskId)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String sqlRealCommand = @"select * from PaperRecord where TaskId = '{0}'";
-            DataSet ds = SqliteHelper.ExecuteDataset(string.Format(sqlRealCommand, SqlEscape(taskId)), null);
+            DataSet ds = sqliteHelper.ExecuteDataset(string.Format(sqlRealCommand, SqlEscape(taskId)), null);
             DataTable dt = ds.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
@@ -735,22 +735,22 @@ namespace WELLATRO.DataAccess
         /// <param name="taskId">任务id</param>
         public DataTable GetTaskClassInfo(string taskId)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String sqlRealCommand = @"select * from ClassInfo where TaskId = '{0}'";
-            DataSet ds = SqliteHelper.ExecuteDataset(string.Format(sqlRealCommand, SqlEscape(taskId)), null);
+            DataSet ds = sqliteHelper.ExecuteDataset(string.Format(sqlRealCommand, SqlEscape(taskId)), null);
             DataTable dt = ds.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             return dt;
         }
 
         public string GetLocalUploadPath(string taskId)
         {
             string uploadPath = string.Empty;
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             string comText = string.Format(@"Select UploadPath From TaskInfo Where TaskId = '{0}'", SqlEscape(taskId));
-            DataSet dsBySchedule = SqliteHelper.ExecuteDataset(comText, null);
+            DataSet dsBySchedule = sqliteHelper.ExecuteDataset(comText, null);
             DataTable dtBySchedule = dsBySchedule.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             // With no matching task the result is an empty string, and a NULL UploadPath also
             // reads as empty through ToString.
             if (dtBySchedule.Rows.Count > 0)
@@ -762,11 +762,11 @@ namespace WELLATRO.DataAccess
 
         public void SetLocalUploadPath(string taskId, string uploadPath)
         {
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             String updateCommand = @"Update TaskInfo set UploadPath='{0}' where TaskId='{1}'";
             // Both values are quoted, so a path with an apostrophe is stored as-is.
-            SqliteHelper.ExecuteNonQuery(string.Format(updateCommand, SqlEscape(uploadPath), SqlEscape(taskId)));
-            SqliteHelper.Dispose();	
+            sqliteHelper.ExecuteNonQuery(string.Format(updateCommand, SqlEscape(uploadPath), SqlEscape(taskId)));
+            sqliteHelper.Dispose();	
         }
 
         #region 班级
@@ -774,13 +774,13 @@ namespace WELLATRO.DataAccess
         public string GetClassNameById(string classId, string taskId)
         {
             string className = "";
-            SqliteHelper SqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
+            SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // Class ids are looked up within one task, so the same SerClassId in another task does
             // not match.
             string comText = string.Format(@"select ClassName from ClassInfo Where SerClassId ='{0}' And TaskId='{1}'", SqlEscape(classId), SqlEscape(taskId));
-            DataSet dsBySchedule = SqliteHelper.ExecuteDataset(comText, null);
+            DataSet dsBySchedule = sqliteHelper.ExecuteDataset(comText, null);
             DataTable dtBySchedule = dsBySchedule.Tables[0];
-            SqliteHelper.Dispose();
+            sqliteHelper.Dispose();
             // Returns an empty string when the class is not found for that task.
             if (dtBySchedule.Rows.Count > 0)
             {
