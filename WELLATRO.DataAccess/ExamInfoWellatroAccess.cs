@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SQLite;
-using System.Data; 
 using System.Collections.Generic;
 using WELLATRO.ClientModel;
 
@@ -67,7 +66,7 @@ namespace WELLATRO.DataAccess
             SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // The count subquery has no join condition, so each task row carries the total task
             // count as ItemCount.
-            string CommandText = String.Format(@"select * from TaskInfo left join (select count(*) as ItemCount from TaskInfo)");
+            string CommandText = @"select * from TaskInfo left join (select count(*) as ItemCount from TaskInfo)";
             
             DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
@@ -635,7 +634,7 @@ namespace WELLATRO.DataAccess
             DataTable dt;
             SqliteHelper sqliteHelper = new SqliteHelper(_ExamInfo, _pwd);
             // TaskState is compared as the text '300'.
-            string CommandText = String.Format("select TaskId from TaskInfo where  TaskState='300'");
+            string CommandText = "select TaskId from TaskInfo where  TaskState='300'";
             DataSet ds = sqliteHelper.ExecuteDataset(CommandText, null);
             dt = ds.Tables[0];
             sqliteHelper.Dispose();

@@ -202,7 +202,6 @@ namespace WELLATRO.DataAccess
                             // Null entries are skipped and don't abort the transaction.
                             if (item == null)
                                 continue;
-                            TransactionAction action = item.Action;
 
                             // Each entry in Params runs the same SQL once with its own values; a
                             // statement with no appended params runs once with no parameters.
@@ -224,7 +223,7 @@ namespace WELLATRO.DataAccess
                                                 cmd.Parameters.AddWithValue(string.Empty, p);
                                             }
                                         }
-                                        switch (action)
+                                        switch (item.Action)
                                         {
                                             case TransactionAction.ExecuteDataset:
                                                 using (SQLiteDataAdapter da = new SQLiteDataAdapter(cmd))

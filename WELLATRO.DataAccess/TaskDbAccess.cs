@@ -254,7 +254,7 @@ namespace WELLATRO.DataAccess
         {
             int count = 0;
             SqliteHelper conn = new SqliteHelper(_TaskDb, _Password);
-            string sql = string.Format(@"SELECT count(*) as count from Examinees where ExamState=1");
+            string sql = @"SELECT count(*) as count from Examinees where ExamState=1";
             DataSet sqlds = conn.ExecuteDataset(sql);
             DataTable dt = sqlds.Tables[0];
             conn.Dispose();
@@ -272,7 +272,7 @@ namespace WELLATRO.DataAccess
         public DataTable GetExamRecord()
         {
             SqliteHelper conn = new SqliteHelper(_TaskDb, _Password);
-            string sql = string.Format(@"SELECT  ExamineeId,ExamState,PaperCode,Reserve3 from Examinees");
+            string sql = @"SELECT  ExamineeId,ExamState,PaperCode,Reserve3 from Examinees";
             DataSet sqlds = conn.ExecuteDataset(sql);
             DataTable dt = sqlds.Tables[0];
             conn.Dispose();
