@@ -118,10 +118,9 @@ namespace WELLATRO.Logger
         }
 
         /// <summary>This function will write a warning message into log file.</summary>
-        public void WarnFormat(string message, params object[] args)
+        public void WarnFormat(string format, params object[] args)
         {
-            // The parameter named message is the format string.
-            _log.WarnFormat(message, args);
+            _log.WarnFormat(format, args);
         }
 
         /// <summary>Property of singleton instance object. </summary>
