@@ -52,9 +52,9 @@ namespace WELLATRO.DataAccess
              
             // The DataSet is held in memory, so the returned rows stay readable after the helper
             // is disposed.
-            DataSet dsS = sqliteHelper.ExecuteDataset(comText, null);
-            DataTable dt2 = dsS.Tables[0];
-            var rows = dt2.Rows;
+            DataSet ds = sqliteHelper.ExecuteDataset(comText, null);
+            DataTable dt = ds.Tables[0];
+            var rows = dt.Rows;
             
             sqliteHelper.Dispose();
             return rows;
