@@ -280,14 +280,14 @@ namespace WELLATRO.DataAccess
                                             }
                                             break;
                                         case TransactionAction.ExecuteDataRow:
-                                            using (SQLiteDataAdapter da2 = new SQLiteDataAdapter(cmd))
+                                            using (SQLiteDataAdapter da = new SQLiteDataAdapter(cmd))
                                             {
-                                                var ds2 = new DataSet();
-                                                da2.Fill(ds2);
+                                                var ds = new DataSet();
+                                                da.Fill(ds);
                                                 // As above, Tag is left as it was when the query
                                                 // returns no rows.
-                                                if (ds2.Tables[0].Rows.Count > 0)
-                                                    item.Tag = ds2.Tables[0].Rows[0];
+                                                if (ds.Tables[0].Rows.Count > 0)
+                                                    item.Tag = ds.Tables[0].Rows[0];
                                             }
                                             break;
                                         case TransactionAction.ExecuteScalar:
